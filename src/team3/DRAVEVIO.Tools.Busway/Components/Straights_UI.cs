@@ -1,0 +1,132 @@
+using Autodesk.Revit.DB;
+using System;
+using System.Collections.Generic;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Autodesk.Revit.DB.Events;
+using System.Linq;
+using System.Collections;
+
+namespace DRAVEVIO.Tools.Busway
+{
+    /// <summary>
+    /// Interaction logic for Straights_UI.xaml
+    /// </summary>
+    public partial class Straights_UI
+    {
+        private List<FamilySymbol> fittingSymbols;
+        private Document doc;
+        private Autodesk.Revit.UI.UIDocument uidoc;
+        private Autodesk.Revit.UI.UIApplication uiapp;
+        private bool isAutoCancel = false;
+        private FamilyInstance  InsertedInstance;
+
+        public Straights_UI(Document doc, Autodesk.Revit.UI.UIApplication uiapp)
+        {
+            InitializeComponent();
+
+            this.doc = doc;
+            this.uiapp = uiapp;
+            this.uidoc = uiapp.ActiveUIDocument;
+
+            fittingSymbols = HelperMethods.GetFittingSymbols(doc);
+        }
+
+        private void btnInsert_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            var matPrefix = RibbonContext.ActiveSetting.MatPrefix + "_";
+
+            var symbols = fittingSymbols.Where(x => x.FamilyName.Contains("Straight Unit") && x.FamilyName.Contains("LOD300") && x.Name.Contains(matPrefix));
+
+            FamilySymbol familySymbol = null;
+            if (rdbW.IsChecked.Value)
+            {
+                familySymbol = symbols.FirstOrDefault(x => !x.FamilyName.Contains("W O O"));
+            }
+            else if (rdbWO.IsChecked.Value)
+            {
+                familySymbol = symbols.FirstOrDefault(x => x.FamilyName.Contains("W O O"));
+            }
+
+            if (familySymbol != null)
+            {
+                while (true)
+                {
+                    InsertedInstance = null;
+                    this.Close();
+                    if (!familySymbol.IsActive)
+                    {
+                        using (Transaction tx = new Transaction(doc, "Activate symbol"))
+                        {
+                            tx.Start();
+                            familySymbol.Activate();
+                            tx.Commit();
+                        }
+                    }
+                    try
+                    {
+                        doc.Application.DocumentChanged +=
+                                        new EventHandler<DocumentChangedEventArgs>(
+                                              OnDocumentChanged);
+
+                        uidoc.PromptForFamilyInstancePlacement(familySymbol);
+                    }
+                    catch (Autodesk.Revit.Exceptions.OperationCanceledException)
+                    {
+                        if (isAutoCancel == false)
+                        {
+                            break;
+                        }   
+                    }
+                    finally
+                    {
+                        doc.Application.DocumentChanged -=
+                                     new EventHandler<DocumentChangedEventArgs>(
+                                            OnDocumentChanged);
+                    }
+
+                    if(InsertedInstance != null)
+                    {
+                        HelperMethods.SetFamiyInstanceParameters(InsertedInstance, true, false);
+                    }
+                    isAutoCancel = false;
+                }
+            }
+
+          
+        }
+
+        private void OnDocumentChanged(
+                  object sender, DocumentChangedEventArgs e)
+        {
+            Document doc = e.GetDocument();
+
+            ICollection<ElementId> outpuList = e.GetAddedElementIds();
+
+            foreach (ElementId eleId in outpuList)
+            {
+                Element elem = doc.GetElement(eleId);
+                if(elem is FamilyInstance)
+                {
+                    InsertedInstance = (FamilyInstance)elem;
+                    this.isAutoCancel = true;
+                    RevitKeyboard.SendEscToRevit();
+                    
+                }
+            }
+
+            
+        }
+
+        private void btnCancel_Click(object sender, System.Windows.RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+        private void WindowHeader_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (e.ButtonState == MouseButtonState.Pressed) DragMove();
+
+        }
+    }
+}
