@@ -83,10 +83,10 @@ namespace DRAVEVIO.Tools.Busway
         public static FamilyInstance PlaceFamilyInstanceOnRef(Document doc, Reference reference, FamilySymbol symbol, XYZ point)
         {
             FamilyInstance? fi = null;
-            if (!symbol.IsActive) symbol.Activate();
             using (Transaction trans = new Transaction(doc, "Place Family"))
             {
                 trans.Start();
+                if (!symbol.IsActive) symbol.Activate();
                 fi = doc.Create.NewFamilyInstance(reference, point, XYZ.Zero, symbol);
 
                 SetFamiyInstanceParameters(fi, false, false);

@@ -41,6 +41,7 @@ namespace DRAVEVIO.Tools.Busway
             var panel4 = EnsurePanel(app, "LOD100");
             var panel5 = EnsurePanel(app, "LOD300");
             var panel6 = EnsurePanel(app, "Components");
+            var panel7 = EnsurePanel(app, RibbonIds.Panel_Options);
 
             BuildCountryPanel(panel1);
             BuildBuswaysPanel(panel2);
@@ -48,6 +49,7 @@ namespace DRAVEVIO.Tools.Busway
             BuildLOD100Panel(panel4);
             BuildLOD300Panel(panel5);
             BuildComponentsPanel(panel6);
+            BuildOptionsPanel(panel7);
 
             foreach (RibbonItem ritem in RI_FunctionalRibobnItems)
             {
@@ -541,6 +543,7 @@ namespace DRAVEVIO.Tools.Busway
                 RI_cmb_4.Enabled = true;
                 RI_MoreSetting.Enabled = true;
 
+                RibbonContext.CurrentSetting = RibbonContext.ActiveSetting;
                 RibbonContext.PreSetting = RibbonContext.ActiveSetting.Clone();
                 RibbonContext.isEditMode = true;
                 return Result.Succeeded;

@@ -44,6 +44,10 @@ namespace DRAVEVIO.Tools.Busway.Split
                 {
                     splitCableTray((CableTray)element);
                 }
+                else if (element is FamilyInstance)
+                {
+                    splitFamilyInstance((FamilyInstance)element);
+                }
             }
         }
 

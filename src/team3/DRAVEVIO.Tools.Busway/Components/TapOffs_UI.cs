@@ -84,6 +84,7 @@ namespace DRAVEVIO.Tools.Busway
 
                     if (InsertedInstance != null)
                     {
+                        HelperMethods.SetFamiyInstanceParameters(InsertedInstance, true, false);
                     }
                     isAutoCancel = false;
                 }

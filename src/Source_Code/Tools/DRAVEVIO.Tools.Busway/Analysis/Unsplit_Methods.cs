@@ -53,6 +53,7 @@ namespace DRAVEVIO.Tools.Busway.Split
                 {
                     if (!fi.Symbol.Name.Contains("Straight Unit"))
                     {
+                        UnsplitFitting(fi);
                     }
                 }
             }
