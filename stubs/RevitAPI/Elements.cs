@@ -357,6 +357,7 @@ namespace Autodesk.Revit.DB.Electrical
 
         public static CableTray Create(Document document, ElementId cableTrayType, XYZ startPoint, XYZ endPoint, ElementId levelId)
         {
+            if (startPoint.DistanceTo(endPoint) < document.Application.ShortCurveTolerance) throw new ArgumentException("The points are too close.");
             return new CableTray(document, (CableTrayType)document.GetElement(cableTrayType), startPoint, endPoint);
         }
 
@@ -414,11 +415,13 @@ namespace Autodesk.Revit.Creation
 
         public FamilyInstance NewFamilyInstance(Reference reference, XYZ location, XYZ referenceDirection, FamilySymbol symbol)
         {
-            return new FamilyInstance(document, symbol, location);
+            return NewFamilyInstance(location, symbol, StructuralType.NonStructural);
         }
 
+        // As Revit, refuses a symbol that is not active.
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType)
         {
+            if (!symbol.IsActive) throw new ArgumentException("The symbol is not active.");
             return new FamilyInstance(document, symbol, location);
         }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.UI;
@@ -51,6 +52,51 @@ namespace DRAVEVIO.Tools.Busway.Tests
 
             Assert.Equal(new XYZ(20, 0, 10).ToString(), EndBuffer(doc, new XYZ(20, 0, 0), 10).ToString());
             Assert.Equal(new XYZ(30, 0, CmdSketch.bufferLength).ToString(), EndBuffer(doc, new XYZ(30, 0, 0), -5).ToString());
+        }
+
+        [Fact]
+        public void AutoRoute_JoinsAFreeTrayInLineAndTurnsIntoAFeedUnitAcrossTheRun()
+        {
+            Document doc = Open().Document;
+            CmdSketch.CableTrayType = HelperMethods.GetCableTrays(doc, "Channel Cable Tray").First();
+            CableTray free;
+            using (Transaction transaction = new Transaction(doc, "Free tray"))
+            {
+                transaction.Start();
+                free = CableTray.Create(doc, CmdSketch.CableTrayType.Id, new XYZ(20, 0, 10), new XYZ(30, 0, 10), ElementId.InvalidElementId);
+                transaction.Commit();
+            }
+            AutoRoute(doc, free);
+            Assert.Equal(new[] { "Busway Flanged End LOD300", "tray 1219 x 135 x 129", "tray 4877 x 135 x 129", "tray 3048 x 0 x 0" }, Chain(doc));
+
+            doc = Open().Document;
+            FamilyInstance across = Place(doc, "Cu_Flanged End", new XYZ(20, 10, 10));
+            using (Transaction transaction = new Transaction(doc, "Face -Y"))
+            {
+                transaction.Start();
+                ElementTransformUtils.RotateElement(doc, across.Id, Line.CreateBound(new XYZ(20, 10, 10), new XYZ(20, 10, 11)), -System.Math.PI / 2);
+                transaction.Commit();
+            }
+            AutoRoute(doc, across);
+            Assert.Equal(new[] { "Busway Flanged End LOD300", "tray 1219 x 135 x 129", "Busway Horizontal Bend LOD100", "tray 1829 x 135 x 129",
+                "Busway Horizontal Bend LOD100", "tray 4877 x 135 x 129", "Busway Horizontal Bend LOD100", "tray 1219 x 135 x 129", "Busway Flanged End LOD300" }, Chain(doc));
+        }
+
+        // Sketch's Auto mode from the feed unit to the end element: the steps of Sketch_AutoRoute.AutomateCreation, whose WPF
+        // MessageBox keeps it from running under Mono.
+        private static void AutoRoute(Document doc, Element end)
+        {
+            CmdSketch.CableTrayType = HelperMethods.GetCableTrays(doc, "Channel Cable Tray").First();
+            Sketch_Route mainRoute = new Sketch_Route(doc);
+            Sketch_Route endRoute = new Sketch_Route(doc);
+            mainRoute.InitializeStartElement(FeedUnit(doc));
+            endRoute.InitializeStartElement(end);
+            mainRoute.CreateStartBufferifNeeded();
+            endRoute.CreateEndBufferifNeeded(mainRoute.LastConnector.Origin.Z);
+            foreach (string step in new[] { "CreateWithAutoRoute", "MergeLastTrayIfNeeded", "ConnectRoute" })
+            {
+                typeof(Sketch_AutoRoute).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { doc, mainRoute, endRoute });
+            }
         }
 
         // The end of the buffer made for an upward facing feed unit at point, the main route ending at height z.

@@ -16,6 +16,8 @@ namespace DRAVEVIO.Tools.Busway.Tests
             UIDocument uidoc = Open();
             CableTray tray = SketchRun(uidoc.Document, 7000, 4000);
             uidoc.Selection.Picks.Enqueue(() => new Reference(tray, XYZ.Zero));
+            // no straight unit placed yet: its symbol is not active
+            Assert.False(All<FamilySymbol>(uidoc.Document).Single(s => s.Name == "Cu_Straight Unit W Outlet").IsActive);
 
             Assert.Equal(Result.Succeeded, Run(new CmdSplit(), uidoc));
 

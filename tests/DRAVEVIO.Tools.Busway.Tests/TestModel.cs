@@ -59,7 +59,9 @@ namespace DRAVEVIO.Tools.Busway.Tests
             using (Transaction transaction = new Transaction(doc, "Place"))
             {
                 transaction.Start();
-                FamilyInstance instance = doc.Create.NewFamilyInstance(point, All<FamilySymbol>(doc).First(s => s.Name == symbolName), Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                FamilySymbol symbol = All<FamilySymbol>(doc).First(s => s.Name == symbolName);
+                symbol.Activate();
+                FamilyInstance instance = doc.Create.NewFamilyInstance(point, symbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
                 transaction.Commit();
                 return instance;
             }

@@ -180,7 +180,7 @@ namespace DRAVEVIO.Tools.Busway
             string elbowType = null;
 
             Parameter typeParam = elbow.LookupParameter("Elbow Type");
-            if (typeParam == null) return;
+            if (typeParam == null) { transaction?.Commit(); return; }
             elbowType = typeParam.AsString(); // Flatwise || Edgewise
 
             if (elbowType.Contains("Flatwise"))

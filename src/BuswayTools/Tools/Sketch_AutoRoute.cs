@@ -26,8 +26,11 @@ namespace DRAVEVIO.Tools.Busway
                 return false;
             }
             //Merge last bust if new created is in same direction
-            MergeLastTrayIfNeeded(doc, mainRoute, endRoute);
-            ConnectRoute(doc, mainRoute, endRoute);
+            if (connectLast)
+            {
+                MergeLastTrayIfNeeded(doc, mainRoute, endRoute);
+                ConnectRoute(doc, mainRoute, endRoute);
+            }
             return true;
 
         }
@@ -452,6 +455,7 @@ namespace DRAVEVIO.Tools.Busway
 
                         var referenceOtherCon = otherconnector.AllRefs.Cast<Connector>()
                                            .FirstOrDefault(x => (!(x.Owner.Id == otherconnector.Owner.Id)));
+                        if (referenceOtherCon == null) return; // the far end is free: nothing beyond to merge into
 
                         endRoute.LastConnector = referenceOtherCon;
 
@@ -462,7 +466,8 @@ namespace DRAVEVIO.Tools.Busway
                 }
                 t.Commit();
             }
-            mainRoute.CreateCableTray(endRoute.LastConnector.Origin); //recreate/connect last one for connection
+            if (mainRoute.LastConnector.Origin.DistanceTo(endRoute.LastConnector.Origin) > doc.Application.ShortCurveTolerance)
+                mainRoute.CreateCableTray(endRoute.LastConnector.Origin); //recreate/connect last one for connection
         }
 
         private static void ConnectRoute(Document doc, Sketch_Route mainRoute, Sketch_Route endRoute)

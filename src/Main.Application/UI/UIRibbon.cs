@@ -375,10 +375,10 @@ namespace DRAVEVIO.Tools.Busway
                     ritem.Enabled = false;
                 }
 
+                RibbonContext.CurrentSetting = new SettingsModel();
                 RI_cmb_Rating.Current = RI_cmb_Rating.GetItems()[0];
                 RI_cmb_1.Current = RI_cmb_1.GetItems()[0];
 
-                RibbonContext.CurrentSetting = new SettingsModel();
                 RibbonContext.CurrentSetting.RatingStr = RI_cmb_Rating.Current.ItemText;
                 RibbonContext.CurrentSetting.MaterialStr = RI_cmb_1.Current.ItemText;
 
@@ -510,6 +510,7 @@ namespace DRAVEVIO.Tools.Busway
                 var panel = EnsurePanel(App, "Busways");
                 UIRibbonTweaks.RemoveSettingItem(panel, RibbonContext.ActiveSetting.id);
                 RibbonContext.SavedSettings.Remove(RibbonContext.ActiveSetting);
+                RibbonContext.ActiveSetting = null;
                 if (RibbonContext.SavedSettings.Count == 0)
                 {
                     RI_Set_Edit.Enabled = false;

@@ -123,8 +123,8 @@ namespace DRAVEVIO.Tools.Busway
                 if (instance != null)
                 {
                     InsertedInstance = instance;
+                    if (!isAutoCancel) RevitKeyboard.SendEscToRevit();
                     isAutoCancel = true;
-                    RevitKeyboard.SendEscToRevit();
                 }
             }
         }

@@ -54,6 +54,7 @@ namespace DRAVEVIO.Tools.Busway.Split
         public void FindMinAndMaxLength()
         {
             XYZ insertPoint_000 = new XYZ(0, 0, 0);
+            if (!straightSymbol.IsActive) straightSymbol.Activate();
             FamilyInstance straightFI = doc.Create.NewFamilyInstance(insertPoint_000, straightSymbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
             straights_Max_L = straightFI.LookupParameter("L2").AsDouble() ;
             straights_Min_L = straightFI.LookupParameter("L1").AsDouble();

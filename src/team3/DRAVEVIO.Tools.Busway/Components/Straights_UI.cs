@@ -109,8 +109,8 @@ namespace DRAVEVIO.Tools.Busway
                 if(elem is FamilyInstance)
                 {
                     InsertedInstance = (FamilyInstance)elem;
+                    if (!this.isAutoCancel) RevitKeyboard.SendEscToRevit();
                     this.isAutoCancel = true;
-                    RevitKeyboard.SendEscToRevit();
                     
                 }
             }
