@@ -58,26 +58,18 @@ namespace DRAVEVIO.Tools.Busway.Tests
         public void AutoRoute_JoinsAFreeTrayInLineAndTurnsIntoAFeedUnitAcrossTheRun()
         {
             Document doc = Open().Document;
-            CmdSketch.CableTrayType = HelperMethods.GetCableTrays(doc, "Channel Cable Tray").First();
             CableTray free;
             using (Transaction transaction = new Transaction(doc, "Free tray"))
             {
                 transaction.Start();
-                free = CableTray.Create(doc, CmdSketch.CableTrayType.Id, new XYZ(20, 0, 10), new XYZ(30, 0, 10), ElementId.InvalidElementId);
+                free = CableTray.Create(doc, All<CableTrayType>(doc).Single().Id, new XYZ(20, 0, 10), new XYZ(30, 0, 10), ElementId.InvalidElementId);
                 transaction.Commit();
             }
             AutoRoute(doc, free);
             Assert.Equal(new[] { "Busway Flanged End LOD300", "tray 1219 x 135 x 129", "tray 4877 x 135 x 129", "tray 3048 x 0 x 0" }, Chain(doc));
 
             doc = Open().Document;
-            FamilyInstance across = Place(doc, "Cu_Flanged End", new XYZ(20, 10, 10));
-            using (Transaction transaction = new Transaction(doc, "Face -Y"))
-            {
-                transaction.Start();
-                ElementTransformUtils.RotateElement(doc, across.Id, Line.CreateBound(new XYZ(20, 10, 10), new XYZ(20, 10, 11)), -System.Math.PI / 2);
-                transaction.Commit();
-            }
-            AutoRoute(doc, across);
+            AutoRoute(doc, PlaceTurned(doc, new XYZ(20, 10, 10), XYZ.BasisZ));
             Assert.Equal(new[] { "Busway Flanged End LOD300", "tray 1219 x 135 x 129", "Busway Horizontal Bend LOD100", "tray 1829 x 135 x 129",
                 "Busway Horizontal Bend LOD100", "tray 4877 x 135 x 129", "Busway Horizontal Bend LOD100", "tray 1219 x 135 x 129", "Busway Flanged End LOD300" }, Chain(doc));
         }
@@ -102,17 +94,23 @@ namespace DRAVEVIO.Tools.Busway.Tests
         // The end of the buffer made for an upward facing feed unit at point, the main route ending at height z.
         private static XYZ EndBuffer(Document doc, XYZ point, double z)
         {
-            FamilyInstance upward = Place(doc, "Cu_Flanged End", point);
-            using (Transaction transaction = new Transaction(doc, "Turn up"))
-            {
-                transaction.Start();
-                ElementTransformUtils.RotateElement(doc, upward.Id, Line.CreateBound(point, point + XYZ.BasisY), -System.Math.PI / 2);
-                transaction.Commit();
-            }
             Sketch_Route endRoute = new Sketch_Route(doc);
-            endRoute.InitializeStartElement(upward);
+            endRoute.InitializeStartElement(PlaceTurned(doc, point, XYZ.BasisY));
             endRoute.CreateEndBufferifNeeded(z);
             return endRoute.LastConnector.Origin;
+        }
+
+        // A feed unit at point, its connector turned a quarter turn about axis (+X to +Z about Y, +X to -Y about Z).
+        private static FamilyInstance PlaceTurned(Document doc, XYZ point, XYZ axis)
+        {
+            FamilyInstance feedUnit = Place(doc, "Cu_Flanged End", point);
+            using (Transaction transaction = new Transaction(doc, "Turn"))
+            {
+                transaction.Start();
+                ElementTransformUtils.RotateElement(doc, feedUnit.Id, Line.CreateBound(point, point + axis), -System.Math.PI / 2);
+                transaction.Commit();
+            }
+            return feedUnit;
         }
     }
 }
