@@ -11,7 +11,7 @@ using Autodesk.Revit.DB.Plumbing;
 namespace DRAVEVIO.Tools.Busway
 {
     /// <summary>
-    /// Interaction logic for TapOff_UI.xaml
+    /// Interaction logic for Tapoffs_UI.xaml
     /// </summary>
     public partial class Tapoffs_UI
     {
