@@ -1,5 +1,3 @@
-using us = System.Windows.Media;
-
 using Autodesk.Revit.UI;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;

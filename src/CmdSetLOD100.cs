@@ -2,7 +2,6 @@ using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using System.Windows;
-using mForms = System.Windows.Forms;
 using Autodesk.Revit.DB.Structure;
 
 namespace DRAVEVIO.Tools.Busway

@@ -5,7 +5,6 @@ using Autodesk.Revit.UI;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SourceLine = Autodesk.Revit.DB.Line;
 
 namespace DRAVEVIO.Tools.Busway  
 {
@@ -640,7 +639,7 @@ namespace DRAVEVIO.Tools.Busway
             XYZ point = LastConnector.Origin;
             List<ModelCurve> modelCurves = null;
 
-            List<SourceLine> lines = new List<SourceLine>();
+            List<Line> lines = new List<Line>();
 
             int posX = 1, posY = 1, posZ = 1, negX = 1, negY = 1, negZ = 1;
 
@@ -657,18 +656,18 @@ namespace DRAVEVIO.Tools.Busway
 
                 var xPointNeg = point - negX * XYZ.BasisX * 1000;
                 var xPointPos = point + posX * XYZ.BasisX * 1000;
-                var xLine = SourceLine.CreateBound(xPointNeg, xPointPos);
+                var xLine = Line.CreateBound(xPointNeg, xPointPos);
                 lines.Add(xLine);
 
 
                 var yPointNeg = point - negY * XYZ.BasisY * 1000;
                 var yPointPos = point + posY * XYZ.BasisY * 1000;
-                var yLine = SourceLine.CreateBound(yPointNeg, yPointPos);
+                var yLine = Line.CreateBound(yPointNeg, yPointPos);
                 lines.Add(yLine);
 
                 var zPointNeg = point - negZ * XYZ.BasisZ * 1000;
                 var zPointPos = point + posZ * XYZ.BasisZ * 1000;
-                var zLine = SourceLine.CreateBound(zPointNeg, zPointPos);
+                var zLine = Line.CreateBound(zPointNeg, zPointPos);
                 lines.Add(zLine);
             }
             else
@@ -681,7 +680,7 @@ namespace DRAVEVIO.Tools.Busway
 
                 XYZ point1 = LastConnector.Origin;
                 XYZ point2 = LastConnector.Origin + (BasisZ * 1000);
-                SourceLine line = SourceLine.CreateBound(point1, point2);
+                Line line = Line.CreateBound(point1, point2);
                 lines.Add(line);
             }
 
