@@ -57,9 +57,8 @@ namespace DRAVEVIO.Tools.Busway
                         var reference = uidoc.Selection.PickObject(Autodesk.Revit.UI.Selection.ObjectType.Face, "Select a face");
                         var element = doc.GetElement(reference);
                         var geometry = element.GetGeometryObjectFromReference(reference);
-                        var face = geometry as Face;
                         var elementCenter = HelperMethods.GetElementCenter(element);
-                        var instance = HelperMethods.PlaceFamilyInstanceOnRef(doc, reference, familySymbol, reference.GlobalPoint);
+                        HelperMethods.PlaceFamilyInstanceOnRef(doc, reference, familySymbol, reference.GlobalPoint);
 
                     }
                     catch (Autodesk.Revit.Exceptions.OperationCanceledException)

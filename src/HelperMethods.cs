@@ -82,7 +82,7 @@ namespace DRAVEVIO.Tools.Busway
 
         public static FamilyInstance PlaceFamilyInstanceOnRef(Document doc, Reference reference, FamilySymbol symbol, XYZ point)
         {
-            FamilyInstance? fi = null;
+            FamilyInstance fi = null;
             using (Transaction trans = new Transaction(doc, "Place Family"))
             {
                 trans.Start();
@@ -116,11 +116,11 @@ namespace DRAVEVIO.Tools.Busway
             {
                 if (!isInterchanged)
                 {
-                    heightParam.Set(RibbonContext.ActiveSetting!.Height);
+                    heightParam.Set(RibbonContext.ActiveSetting.Height);
                 }
                 else
                 {
-                    heightParam.Set(RibbonContext.ActiveSetting!.Width);
+                    heightParam.Set(RibbonContext.ActiveSetting.Width);
                 }
             }
 
@@ -129,11 +129,11 @@ namespace DRAVEVIO.Tools.Busway
             {
                 if (!isInterchanged)
                 {
-                    widthParam.Set(RibbonContext.ActiveSetting!.Width);
+                    widthParam.Set(RibbonContext.ActiveSetting.Width);
                 }
                 else
                 {
-                    widthParam.Set(RibbonContext.ActiveSetting!.Height);
+                    widthParam.Set(RibbonContext.ActiveSetting.Height);
                 }
             }
 
@@ -145,7 +145,7 @@ namespace DRAVEVIO.Tools.Busway
 
         public static void ChangeRatedCurrentParam(FamilyInstance fi)
         {
-            Parameter? ratedCurrentParam = fi.LookupParameter("Rated Current");
+            Parameter ratedCurrentParam = fi.LookupParameter("Rated Current");
             if (ratedCurrentParam != null)
             {
                 ISet<ElementId> v = fi.Symbol.Family.GetFamilyTypeParameterValues(ratedCurrentParam.Id);
@@ -153,7 +153,7 @@ namespace DRAVEVIO.Tools.Busway
                 foreach (var item in v)
                 {
                     var sym = fi.Document.GetElement(item);
-                    if (sym.Name == RibbonContext.ActiveSetting!.Rating.ToString())
+                    if (sym.Name == RibbonContext.ActiveSetting.Rating.ToString())
                     {
                         ratedCurrentParam.Set(item);
                         break;
@@ -174,7 +174,7 @@ namespace DRAVEVIO.Tools.Busway
                 isStart = true;
             }
 
-            double Rating = RibbonContext.ActiveSetting!.Rating;
+            double Rating = RibbonContext.ActiveSetting.Rating;
 
             ElbowProp ep = null;
             string elbowType = null;

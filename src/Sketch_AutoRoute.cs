@@ -432,16 +432,12 @@ namespace DRAVEVIO.Tools.Busway
             using (Transaction t = new Transaction(doc, "ExtendLast"))
             {
                 t.Start();
-                var startRoutePoint = mainRoute.LastConnector.Origin;
-                var endRoutePoint = endRoute.LastConnector.Origin;
-                var startRoutePointNew = endRoutePoint - startRoutePoint;
                 var transformMainZ = mainRoute.LastConnector.CoordinateSystem.BasisZ;
                 var transformEndZ = endRoute.LastConnector.CoordinateSystem.BasisZ;
                 Element mainElement = mainRoute.LastConnector.Owner;
                 Element endElement = endRoute.LastConnector.Owner;
 
-                var result = (transformMainZ.CrossProduct(transformEndZ)).IsZeroLength();
-                if (result)
+                if ((transformMainZ.CrossProduct(transformEndZ)).IsZeroLength())
                 {
                     //if both in same direction
                     if ((mainElement is CableTray) && (endElement is CableTray))
@@ -449,7 +445,7 @@ namespace DRAVEVIO.Tools.Busway
                         //if both are tray
                         CableTray item = (CableTray)endElement;
 
-                        var otherconnector = ((MEPCurve)item).ConnectorManager.Connectors.Cast<Connector>().
+                        var otherconnector = item.ConnectorManager.Connectors.Cast<Connector>().
                             FirstOrDefault(x => (!(x.Id == endRoute.LastConnector.Id)));
 
                         var referenceOtherCon = otherconnector.AllRefs.Cast<Connector>()
@@ -474,17 +470,11 @@ namespace DRAVEVIO.Tools.Busway
             using (Transaction t = new Transaction(doc, "connectRoute"))
             {
                 t.Start();
-                var startRoutePoint = mainRoute.LastConnector.Origin;
-                var endRoutePoint = endRoute.LastConnector.Origin;
-                var startRoutePointNew = endRoutePoint - startRoutePoint;
                 var transformMainZ = mainRoute.LastConnector.CoordinateSystem.BasisZ;
                 var transformEndZ = endRoute.LastConnector.CoordinateSystem.BasisZ;
-                Element mainElement = mainRoute.LastConnector.Owner;
-                Element endElement = endRoute.LastConnector.Owner;
 
                 //create elbow fitting if the routing are not in same direction
-                var result2 = (transformMainZ.CrossProduct(transformEndZ)).IsZeroLength();
-                if (!result2)
+                if (!(transformMainZ.CrossProduct(transformEndZ)).IsZeroLength())
                 {
 
                     FamilyInstance elbow = doc.Create.NewElbowFitting(mainRoute.LastConnector, endRoute.LastConnector);
@@ -514,7 +504,6 @@ namespace DRAVEVIO.Tools.Busway
             try
             {
                 // Main and active document
-                UIApplication uiapp = commandData.Application;
                 UIDocument uidoc = commandData.Application.ActiveUIDocument;
                 Document doc = commandData.Application.ActiveUIDocument.Document;
                 if (doc.IsFamilyDocument)
@@ -533,14 +522,7 @@ namespace DRAVEVIO.Tools.Busway
                 // Loop
                 SketchLoop(doc, uidoc, activeSetting);
 
-                System.Windows.Forms.DialogResult result = System.Windows.Forms.DialogResult.OK;
-
-                if (result == System.Windows.Forms.DialogResult.OK)
-                {
-                    return Result.Succeeded;
-                }
-
-                return Result.Cancelled;
+                return Result.Succeeded;
 
             }
             catch (Exception ex)
@@ -556,7 +538,6 @@ namespace DRAVEVIO.Tools.Busway
             CableTrayType = HelperMethods.GetCableTrays(doc, "Channel Cable Tray").
                 FirstOrDefault(x => x.Name.Contains(activeSetting.MatPrefix + "_") && x.Name.Contains("Busway"));
 
-            Element startElement = null;
             Element endElement = null;
             Sketch_Route route = new Sketch_Route(doc);
             List<ModelCurve> line = null;
@@ -573,7 +554,6 @@ namespace DRAVEVIO.Tools.Busway
 
                     if (!route.isInitialized && ((ele is FamilyInstance) || (ele is CableTray)))
                     {
-                        startElement = ele;
                         route.InitializeStartElement(ele);
                         mode = "Start";
 

@@ -240,7 +240,7 @@ namespace DRAVEVIO.Tools.Busway
                 foreach (string str in valStrings)
                 {
                     ComboBoxMemberData cmbData = new ComboBoxMemberData("ctry_" + str.Replace(" ", "_"), str);
-                    ComboBoxMember cbItem = RI_cmb_1.AddItem(cmbData);
+                    RI_cmb_1.AddItem(cmbData);
                 }
 
                 RI_cmb_1.CurrentChanged += (_, __) =>
@@ -259,7 +259,7 @@ namespace DRAVEVIO.Tools.Busway
                 foreach (string str in valStrings)
                 {
                     ComboBoxMemberData cmbData = new ComboBoxMemberData("ctry_" + str.Replace(" ", "_"), str);
-                    ComboBoxMember cbItem = RI_cmb_Rating.AddItem(cmbData);
+                    RI_cmb_Rating.AddItem(cmbData);
                 }
 
                 RI_cmb_Rating.CurrentChanged += (_, __) =>

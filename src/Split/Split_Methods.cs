@@ -31,7 +31,7 @@ namespace DRAVEVIO.Tools.Busway.Split
             currentSetting = RibbonContext.CurrentSetting;
             MatPrefix = currentSetting.MatPrefix + "_";
             fittingSymbols = HelperMethods.GetFittingSymbols(doc);
-            straightSymbol = fittingSymbols.Where(x => ((FamilySymbol)x).Name.Contains("Straight Unit W Outlet") && ((FamilySymbol)x).Name.Contains(MatPrefix)).FirstOrDefault();
+            straightSymbol = fittingSymbols.Where(x => x.Name.Contains("Straight Unit W Outlet") && x.Name.Contains(MatPrefix)).FirstOrDefault();
         }
 
         public void split()
@@ -206,7 +206,6 @@ namespace DRAVEVIO.Tools.Busway.Split
             }
             else
             {
-                double heightType = cabletray.get_Parameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_TYPE_PARAM).AsDouble();
                 double widthType = cabletray.get_Parameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_TYPE_PARAM).AsDouble();
                 if (Math.Abs(widthType - 135 * mmtoft) < 1e-6)
                 {

@@ -84,7 +84,6 @@ namespace DRAVEVIO.Tools.Busway.Split
             var preConnected0 = connector0.AllRefs.Cast<Connector>().FirstOrDefault(x => x.Owner.Id != fi.Id);
             var preConnected1 = connector1.AllRefs.Cast<Connector>().FirstOrDefault(x => x.Owner.Id != fi.Id);
 
-            var normalDir = connector0.CoordinateSystem.BasisZ;
             var startDir = connector0.CoordinateSystem.BasisX;
 
             var P0 = connector0.Origin;

@@ -347,7 +347,7 @@ namespace Autodesk.Revit.DB.Electrical
             ConnectorManager = new ConnectorManager(() => connectors);
             AddParameter(start.DistanceTo(end), BuiltInParameter.CURVE_ELEM_LENGTH);
             AddParameter(0.0, BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM, BuiltInParameter.RBS_CABLETRAY_WIDTH_TYPE_PARAM);
-            AddParameter(0.0, BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM, BuiltInParameter.RBS_CABLETRAY_HEIGHT_TYPE_PARAM);
+            AddParameter(0.0, BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM);
         }
 
         internal CableTrayType TrayType { get; }
