@@ -33,14 +33,14 @@ namespace DRAVEVIO.Tools.Busway
             if (_built) return;
 
             App = app;
-            try { app.CreateRibbonTab("BIMagic Designer"); } catch { }
+            try { app.CreateRibbonTab(RibbonIds.Tab); } catch { }
 
-            var panel1 = EnsurePanel(app, "DRAVEVIO");
-            var panel2 = EnsurePanel(app, "Busways");
-            var panel3 = EnsurePanel(app, "New run settings");
-            var panel4 = EnsurePanel(app, "LOD100");
-            var panel5 = EnsurePanel(app, "LOD300");
-            var panel6 = EnsurePanel(app, "Components");
+            var panel1 = EnsurePanel(app, RibbonIds.Panel_Country);
+            var panel2 = EnsurePanel(app, RibbonIds.Panel_Busways);
+            var panel3 = EnsurePanel(app, RibbonIds.Panel_RunSettings);
+            var panel4 = EnsurePanel(app, RibbonIds.Panel_LOD100);
+            var panel5 = EnsurePanel(app, RibbonIds.Panel_LOD300);
+            var panel6 = EnsurePanel(app, RibbonIds.Panel_Components);
             var panel7 = EnsurePanel(app, RibbonIds.Panel_Options);
 
             BuildCountryPanel(panel1);
@@ -59,11 +59,11 @@ namespace DRAVEVIO.Tools.Busway
         }
         private static RibbonPanel EnsurePanel(UIControlledApplication app, string panelName)
         {
-            var existed = app.GetRibbonPanels("BIMagic Designer")
+            var existed = app.GetRibbonPanels(RibbonIds.Tab)
                 .FirstOrDefault(p => p.Name == panelName);
-            var panel = existed ?? app.CreateRibbonPanel("BIMagic Designer", panelName);
+            var panel = existed ?? app.CreateRibbonPanel(RibbonIds.Tab, panelName);
 
-            UIRibbonTweaks.ColorPanelBackground("BIMagic Designer", panelName, Colors.Red);
+            UIRibbonTweaks.ColorPanelBackground(RibbonIds.Tab, panelName, Colors.Red);
 
             return panel;
         }
@@ -80,7 +80,7 @@ namespace DRAVEVIO.Tools.Busway
             stacked[1].Enabled = false;
             stacked[2].Enabled = false;
 
-            UIRibbonTweaks.InjectBanner("BIMagic Designer", panel.Name);
+            UIRibbonTweaks.InjectBanner(RibbonIds.Tab, panel.Name);
         }
         #endregion
 
@@ -143,7 +143,7 @@ namespace DRAVEVIO.Tools.Busway
             RI_Set_Cancel = stacked3[0];
             RI_Set_Ok = stacked3[1];
 
-            UIRibbonTweaks.ResizeComboboxes("BIMagic Designer", panel.Name);
+            UIRibbonTweaks.ResizeComboboxes(RibbonIds.Tab, panel.Name);
         }
         #endregion
 
@@ -465,7 +465,7 @@ namespace DRAVEVIO.Tools.Busway
 
                 if (RibbonContext.isEditMode)
                 {
-                    var panel = EnsurePanel(App, "Busways");
+                    var panel = EnsurePanel(App, RibbonIds.Panel_Busways);
                     UIRibbonTweaks.ChangeSettingName(panel, RibbonContext.ActiveSetting.id, RibbonContext.ActiveSetting.Title);
 
                     RibbonContext.isEditMode = false;
@@ -507,7 +507,7 @@ namespace DRAVEVIO.Tools.Busway
                 if (RibbonContext.ActiveSetting == null) return Result.Succeeded;
                 RI_cmb_Rating.Current = RI_cmb_Rating.GetItems()[0];
                 RI_cmb_1.Current = RI_cmb_1.GetItems()[0];
-                var panel = EnsurePanel(App, "Busways");
+                var panel = EnsurePanel(App, RibbonIds.Panel_Busways);
                 UIRibbonTweaks.RemoveSettingItem(panel, RibbonContext.ActiveSetting.id);
                 RibbonContext.SavedSettings.Remove(RibbonContext.ActiveSetting);
                 RibbonContext.ActiveSetting = null;

@@ -207,7 +207,7 @@ namespace DRAVEVIO.Tools.Busway.Split
             else
             {
                 double widthType = cabletray.get_Parameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_TYPE_PARAM).AsDouble();
-                if (Math.Abs(widthType - 135 * mmtoft) < 1e-6)
+                if (Math.Abs(widthType - currentSetting.Width) < 1e-6)
                 {
                     return Math.PI / 2;
                 }

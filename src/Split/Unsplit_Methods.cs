@@ -38,7 +38,7 @@ namespace DRAVEVIO.Tools.Busway.Split
             foreach (var id in ElementIds)
             {
                 var element = doc.GetElement(id);
-                if (element is FamilyInstance fi && GetIdIntegerValue(element.Category.Id) == -2008126)
+                if (element is FamilyInstance fi && GetIdIntegerValue(element.Category.Id) == (int)BuiltInCategory.OST_CableTrayFitting)
                 {
                     if (fi.Symbol.Name.Contains("Straight Unit"))
                     {
@@ -49,7 +49,7 @@ namespace DRAVEVIO.Tools.Busway.Split
             foreach (var id in ElementIds)
             {
                 var element = doc.GetElement(id);
-                if (element is FamilyInstance fi && GetIdIntegerValue(element.Category.Id) == -2008126)
+                if (element is FamilyInstance fi && GetIdIntegerValue(element.Category.Id) == (int)BuiltInCategory.OST_CableTrayFitting)
                 {
                     if (!fi.Symbol.Name.Contains("Straight Unit"))
                     {
