@@ -21,7 +21,7 @@ namespace DRAVEVIO.Tools.Busway
         private static RibbonItem RI_Set_Ok;
         private static RibbonItem RI_Set_Cancel;
         private static ComboBox RI_cmb_Rating;
-        private static ComboBox RI_cmb_1;
+        private static ComboBox RI_cmb_Material;
         private static ComboBox RI_cmb_2;
         private static ComboBox RI_cmb_3;
         private static ComboBox RI_cmb_4;
@@ -35,23 +35,23 @@ namespace DRAVEVIO.Tools.Busway
             App = app;
             try { app.CreateRibbonTab(RibbonIds.Tab); } catch { }
 
-            var panel1 = EnsurePanel(app, RibbonIds.Panel_Country);
-            var panel2 = EnsurePanel(app, RibbonIds.Panel_Busways);
-            var panel3 = EnsurePanel(app, RibbonIds.Panel_RunSettings);
-            var panel4 = EnsurePanel(app, RibbonIds.Panel_LOD100);
-            var panel5 = EnsurePanel(app, RibbonIds.Panel_LOD300);
-            var panel6 = EnsurePanel(app, RibbonIds.Panel_Components);
-            var panel7 = EnsurePanel(app, RibbonIds.Panel_Options);
+            var countryPanel = EnsurePanel(app, RibbonIds.Panel_Country);
+            var buswaysPanel = EnsurePanel(app, RibbonIds.Panel_Busways);
+            var runSettingsPanel = EnsurePanel(app, RibbonIds.Panel_RunSettings);
+            var lod100Panel = EnsurePanel(app, RibbonIds.Panel_LOD100);
+            var lod300Panel = EnsurePanel(app, RibbonIds.Panel_LOD300);
+            var componentsPanel = EnsurePanel(app, RibbonIds.Panel_Components);
+            var optionsPanel = EnsurePanel(app, RibbonIds.Panel_Options);
 
-            BuildCountryPanel(panel1);
-            BuildBuswaysPanel(panel2);
-            BuildRunSettingsPanel(panel3);
-            BuildLOD100Panel(panel4);
-            BuildLOD300Panel(panel5);
-            BuildComponentsPanel(panel6);
-            BuildOptionsPanel(panel7);
+            BuildCountryPanel(countryPanel);
+            BuildBuswaysPanel(buswaysPanel);
+            BuildRunSettingsPanel(runSettingsPanel);
+            BuildLOD100Panel(lod100Panel);
+            BuildLOD300Panel(lod300Panel);
+            BuildComponentsPanel(componentsPanel);
+            BuildOptionsPanel(optionsPanel);
 
-            foreach (RibbonItem ritem in RI_FunctionalRibobnItems)
+            foreach (RibbonItem ritem in RI_FunctionalRibbonItems)
             {
                 ritem.Enabled = false;
             }
@@ -68,7 +68,7 @@ namespace DRAVEVIO.Tools.Busway
             return panel;
         }
 
-        #region Panel1 Buttons
+        #region DRAVEVIO Panel Buttons
         private static void BuildCountryPanel(RibbonPanel panel)
         {
             var bt1 = CreateButton<DummyCommand>("btnDummy1", ".\u200B\u200B\u200B\u200B", null, null);
@@ -84,11 +84,11 @@ namespace DRAVEVIO.Tools.Busway
         }
         #endregion
 
-        #region Panel2 Buttons
+        #region Busways Panel Buttons
         private static void BuildBuswaysPanel(RibbonPanel panel)
         {
-            var img_runsetttings = ImageUtil.GetImageSource(Properties.Resources.RunSettings);
-            var pulldown = new PulldownButtonData("sbRunSettings", "Run Settings") { ToolTip = "Run Settings", Image = img_runsetttings, LargeImage = img_runsetttings };
+            var img_runsettings = ImageUtil.GetImageSource(Properties.Resources.RunSettings);
+            var pulldown = new PulldownButtonData("sbRunSettings", "Run Settings") { ToolTip = "Run Settings", Image = img_runsettings, LargeImage = img_runsettings };
             RI_SettingList = panel.AddItem(pulldown) as PulldownButton;
 
             var list = new SettingList_RI();
@@ -105,7 +105,7 @@ namespace DRAVEVIO.Tools.Busway
         }
         #endregion
 
-        #region Panel3 Buttons
+        #region Run Settings Panel Buttons
         private static void BuildRunSettingsPanel(RibbonPanel panel)
         {
             var cmb1 = new ComboBoxData("cmb0") { ToolTip = "" };
@@ -114,8 +114,8 @@ namespace DRAVEVIO.Tools.Busway
             var stacked1 = panel.AddStackedItems(cmb1, cmb2, cmb3);
             RI_cmb_Rating = (ComboBox)stacked1[0];
             RI_cmb_Rating.Enabled = false;
-            RI_cmb_1 = (ComboBox)stacked1[1];
-            RI_cmb_1.Enabled = false;
+            RI_cmb_Material = (ComboBox)stacked1[1];
+            RI_cmb_Material.Enabled = false;
             RI_cmb_2 = (ComboBox)stacked1[2];
             RI_cmb_2.Enabled = false;
 
@@ -147,63 +147,63 @@ namespace DRAVEVIO.Tools.Busway
         }
         #endregion
 
-        #region Panel4 Buttons
+        #region LOD100 Panel Buttons
 
-        private static List<RibbonItem> RI_FunctionalRibobnItems = new List<RibbonItem>();
+        private static List<RibbonItem> RI_FunctionalRibbonItems = new List<RibbonItem>();
 
         private static void BuildLOD100Panel(RibbonPanel panel)
         {
             var pbtn1 = CreateButton<CmdSketch>("btnsketch", "Sketch", "Sketch busway with current settings", Properties.Resources.sketch);
             var pbtn_sketch = panel.AddItem(pbtn1);
             pbtn_sketch.Enabled = false;
-            RI_FunctionalRibobnItems.Add(pbtn_sketch);
+            RI_FunctionalRibbonItems.Add(pbtn_sketch);
 
             var img = ImageUtil.GetImageSource(Properties.Resources.apply);
             var apply = new PulldownButtonData("sbapply", "Apply") { ToolTip = "Apply", Image = img, LargeImage = img };
         }
         #endregion
 
-        #region Panel5 Buttons
+        #region LOD300 Panel Buttons
         private static void BuildLOD300Panel(RibbonPanel panel)
         {
             var pbtn5 = CreateButton<CmdSplit>("btnsplit", "Split", "Split busway component", Properties.Resources.split);
-            RI_FunctionalRibobnItems.Add(panel.AddItem(pbtn5));
+            RI_FunctionalRibbonItems.Add(panel.AddItem(pbtn5));
 
             var pbtn6 = CreateButton<CmdUnsplit>("btnunsplit", "Un-split", "Un-split component", Properties.Resources.unsplit);
-            RI_FunctionalRibobnItems.Add(panel.AddItem(pbtn6));
+            RI_FunctionalRibbonItems.Add(panel.AddItem(pbtn6));
         }
         #endregion
 
-        #region Panel6 Buttons
+        #region Components Panel Buttons
         private static void BuildComponentsPanel(RibbonPanel panel)
         {
             var pbtn1 = CreateButton<cmdCmpFeedUnits>("btnfeedunits", "Feed Units", "Insert feed units", Properties.Resources.feedunits);
             var pb1 = panel.AddItem(pbtn1);
-            RI_FunctionalRibobnItems.Add(pb1);
+            RI_FunctionalRibbonItems.Add(pb1);
 
             var pbtn2 = CreateButton<cmdCmpStraights>("btnstraights", "Straights", "Insert straights", Properties.Resources.sketch);
             var pb2 = panel.AddItem(pbtn2);
-            RI_FunctionalRibobnItems.Add(pb2);
+            RI_FunctionalRibbonItems.Add(pb2);
 
             var pbtn3 = CreateButton<cmdCmpElbows>("btnelbows", "Elbows", "Insert elbows", Properties.Resources.elbows);
             var pb3 = panel.AddItem(pbtn3);
-            RI_FunctionalRibobnItems.Add(pb3);
+            RI_FunctionalRibbonItems.Add(pb3);
 
             var pbtn4 = CreateButton<cmdCmpAdditionals>("btnadditional", "Additional\nElements", "Insert additional elements", Properties.Resources.additionals);
             var pb4 = panel.AddItem(pbtn4);
-            RI_FunctionalRibobnItems.Add(pb4);
+            RI_FunctionalRibbonItems.Add(pb4);
 
             var pbtn5 = CreateButton<cmdCmpTapoffs>("btntapoff", "Tap-off units", "Insert tap-off units", Properties.Resources.tapoffunits);
             var pb5 = panel.AddItem(pbtn5);
-            RI_FunctionalRibobnItems.Add(pb5);
+            RI_FunctionalRibbonItems.Add(pb5);
 
             var pbtn6 = CreateButton<CmdSetLOD300>("btnaccessories", "Accessories", "Insert accessories", Properties.Resources.accessories);
             var pb6 = panel.AddItem(pbtn6);
-            RI_FunctionalRibobnItems.Add(pb6);
+            RI_FunctionalRibbonItems.Add(pb6);
         }
         #endregion
 
-        #region Panel7 Buttons
+        #region Options Panel Buttons
         private static void BuildOptionsPanel(RibbonPanel panel)
         {
             var list = new List_RI();
@@ -234,18 +234,18 @@ namespace DRAVEVIO.Tools.Busway
 
         private static void FillCombobox_Material()
         {
-            if (RI_cmb_1 != null)
+            if (RI_cmb_Material != null)
             {
                 string[] valStrings = { "Material?", "Aluminium", "Copper" };
                 foreach (string str in valStrings)
                 {
                     ComboBoxMemberData cmbData = new ComboBoxMemberData("ctry_" + str.Replace(" ", "_"), str);
-                    RI_cmb_1.AddItem(cmbData);
+                    RI_cmb_Material.AddItem(cmbData);
                 }
 
-                RI_cmb_1.CurrentChanged += (_, __) =>
+                RI_cmb_Material.CurrentChanged += (_, __) =>
                 {
-                    ComboBoxMember cmb = RI_cmb_1.Current;
+                    ComboBoxMember cmb = RI_cmb_Material.Current;
                     if (cmb != null && RibbonContext.CurrentSetting != null) RibbonContext.CurrentSetting.MaterialStr = cmb.ItemText;
                 };
             }
@@ -277,7 +277,7 @@ namespace DRAVEVIO.Tools.Busway
                 MessageBox.Show("Please select a proper rating!");
                 return false;
             }
-            else if (RI_cmb_1.Current == RI_cmb_1.GetItems()[0])
+            else if (RI_cmb_Material.Current == RI_cmb_Material.GetItems()[0])
             {
                 MessageBox.Show("Please select a proper material!");
                 return false;
@@ -291,9 +291,9 @@ namespace DRAVEVIO.Tools.Busway
             RibbonContext.CurrentSetting = setting;
 
             RI_cmb_Rating.Current = RI_cmb_Rating.GetItems().FirstOrDefault(x => x.ItemText == setting.RatingStr);
-            RI_cmb_1.Current = RI_cmb_1.GetItems().FirstOrDefault(x => x.ItemText == setting.MaterialStr);
+            RI_cmb_Material.Current = RI_cmb_Material.GetItems().FirstOrDefault(x => x.ItemText == setting.MaterialStr);
 
-            foreach (RibbonItem ritem in RI_FunctionalRibobnItems)
+            foreach (RibbonItem ritem in RI_FunctionalRibbonItems)
             {
                 ritem.Enabled = true;
             }
@@ -352,7 +352,7 @@ namespace DRAVEVIO.Tools.Busway
         }
         #endregion
 
-        #region Panel2 Commands
+        #region Busways Panel Commands
         [Transaction(TransactionMode.Manual)]
         public class Cmd_NewSetting : IExternalCommand
         {
@@ -364,23 +364,23 @@ namespace DRAVEVIO.Tools.Busway
                 RI_Set_Ok.Enabled = true;
 
                 RI_cmb_Rating.Enabled = true;
-                RI_cmb_1.Enabled = true;
+                RI_cmb_Material.Enabled = true;
                 RI_cmb_2.Enabled = true;
                 RI_cmb_3.Enabled = true;
                 RI_cmb_4.Enabled = true;
                 RI_MoreSetting.Enabled = true;
 
-                foreach (RibbonItem ritem in RI_FunctionalRibobnItems)
+                foreach (RibbonItem ritem in RI_FunctionalRibbonItems)
                 {
                     ritem.Enabled = false;
                 }
 
                 RibbonContext.CurrentSetting = new SettingsModel();
                 RI_cmb_Rating.Current = RI_cmb_Rating.GetItems()[0];
-                RI_cmb_1.Current = RI_cmb_1.GetItems()[0];
+                RI_cmb_Material.Current = RI_cmb_Material.GetItems()[0];
 
                 RibbonContext.CurrentSetting.RatingStr = RI_cmb_Rating.Current.ItemText;
-                RibbonContext.CurrentSetting.MaterialStr = RI_cmb_1.Current.ItemText;
+                RibbonContext.CurrentSetting.MaterialStr = RI_cmb_Material.Current.ItemText;
 
                 return Result.Succeeded;
             }
@@ -392,7 +392,7 @@ namespace DRAVEVIO.Tools.Busway
             public Result Execute(ExternalCommandData data, ref string msg, ElementSet set)
             {
                 RI_cmb_Rating.Enabled = false;
-                RI_cmb_1.Enabled = false;
+                RI_cmb_Material.Enabled = false;
                 RI_cmb_2.Enabled = false;
                 RI_cmb_3.Enabled = false;
                 RI_cmb_4.Enabled = false;
@@ -411,7 +411,7 @@ namespace DRAVEVIO.Tools.Busway
                     activeSetting.MaterialStr = RibbonContext.PreSetting.MaterialStr;
 
                     RI_cmb_Rating.Current = RI_cmb_Rating.GetItems().FirstOrDefault(x => x.ItemText == activeSetting.RatingStr);
-                    RI_cmb_1.Current = RI_cmb_1.GetItems().FirstOrDefault(x => x.ItemText == activeSetting.MaterialStr);
+                    RI_cmb_Material.Current = RI_cmb_Material.GetItems().FirstOrDefault(x => x.ItemText == activeSetting.MaterialStr);
 
                     RibbonContext.isEditMode = false;
                 }
@@ -419,7 +419,7 @@ namespace DRAVEVIO.Tools.Busway
                 {
                     RibbonContext.CurrentSetting = null;
                     RI_cmb_Rating.Current = RI_cmb_Rating.GetItems()[0];
-                    RI_cmb_1.Current = RI_cmb_1.GetItems()[0];
+                    RI_cmb_Material.Current = RI_cmb_Material.GetItems()[0];
                 }
 
                 return Result.Succeeded;
@@ -443,7 +443,7 @@ namespace DRAVEVIO.Tools.Busway
                     }
                 }
                 RI_cmb_Rating.Enabled = false;
-                RI_cmb_1.Enabled = false;
+                RI_cmb_Material.Enabled = false;
                 RI_cmb_2.Enabled = false;
                 RI_cmb_3.Enabled = false;
                 RI_cmb_4.Enabled = false;
@@ -458,7 +458,7 @@ namespace DRAVEVIO.Tools.Busway
                 RI_Set_Remove.Enabled = true;
                 RI_Set_Edit.Enabled = true;
 
-                foreach (RibbonItem ritem in RI_FunctionalRibobnItems)
+                foreach (RibbonItem ritem in RI_FunctionalRibbonItems)
                 {
                     ritem.Enabled = true;
                 }
@@ -506,7 +506,7 @@ namespace DRAVEVIO.Tools.Busway
             {
                 if (RibbonContext.ActiveSetting == null) return Result.Succeeded;
                 RI_cmb_Rating.Current = RI_cmb_Rating.GetItems()[0];
-                RI_cmb_1.Current = RI_cmb_1.GetItems()[0];
+                RI_cmb_Material.Current = RI_cmb_Material.GetItems()[0];
                 var panel = EnsurePanel(App, RibbonIds.Panel_Busways);
                 UIRibbonTweaks.RemoveSettingItem(panel, RibbonContext.ActiveSetting.id);
                 RibbonContext.SavedSettings.Remove(RibbonContext.ActiveSetting);
@@ -516,7 +516,7 @@ namespace DRAVEVIO.Tools.Busway
                     RI_Set_Edit.Enabled = false;
                     RI_Set_Remove.Enabled = false;
 
-                    foreach (RibbonItem ritem in RI_FunctionalRibobnItems)
+                    foreach (RibbonItem ritem in RI_FunctionalRibbonItems)
                     {
                         ritem.Enabled = false;
                     }
@@ -538,7 +538,7 @@ namespace DRAVEVIO.Tools.Busway
                 RI_Set_Cancel.Visible = true;
 
                 RI_cmb_Rating.Enabled = true;
-                RI_cmb_1.Enabled = true;
+                RI_cmb_Material.Enabled = true;
                 RI_cmb_2.Enabled = true;
                 RI_cmb_3.Enabled = true;
                 RI_cmb_4.Enabled = true;

@@ -16,9 +16,9 @@ namespace DRAVEVIO.Tools.Busway
             if (ribbon == null) return;
             var ribbonTab = ribbon.Tabs.FirstOrDefault(t => t.Title == tabName);
             if (ribbonTab == null) return;
-            var ribbonPanels = ribbonTab.Panels.FirstOrDefault(p => p.Source.Title == panelName);
-            if (ribbonPanels == null) return;
-            ribbonPanels.CustomPanelTitleBarBackground = new SolidColorBrush(color);
+            var ribbonPanel = ribbonTab.Panels.FirstOrDefault(p => p.Source.Title == panelName);
+            if (ribbonPanel == null) return;
+            ribbonPanel.CustomPanelTitleBarBackground = new SolidColorBrush(color);
         }
 
         public static void InjectBanner(string tabName, string panelName)
@@ -27,12 +27,12 @@ namespace DRAVEVIO.Tools.Busway
             if (ribbon == null) return;
             var ribbonTab = ribbon.Tabs.FirstOrDefault(t => t.Title.Equals(tabName));
             if (ribbonTab == null) return;
-            var ribbonPanels = ribbonTab.Panels.FirstOrDefault(p => p.Source?.Title == panelName);
-            if (ribbonPanels == null) return;
+            var ribbonPanel = ribbonTab.Panels.FirstOrDefault(p => p.Source?.Title == panelName);
+            if (ribbonPanel == null) return;
             var banner = ImageUtil.GetImageSource(Properties.Resources.DRAVEVIOLogo);
             banner.Freeze();
             ImageBrush bannerImage = new ImageBrush(banner) { Stretch = Stretch.None, AlignmentX = AlignmentX.Center, AlignmentY = AlignmentY.Top };
-            ribbonPanels.CustomPanelBackground = bannerImage;
+            ribbonPanel.CustomPanelBackground = bannerImage;
 
         }
 
@@ -44,10 +44,10 @@ namespace DRAVEVIO.Tools.Busway
 
             var ribbonTab = ribbon.Tabs.FirstOrDefault(t => t.Title.Equals(tabName));
             if (ribbonTab == null) return;
-            var ribbonPanels = ribbonTab.Panels.FirstOrDefault(p => p.Source?.Title == panelName);
-            if (ribbonPanels == null) return;
+            var ribbonPanel = ribbonTab.Panels.FirstOrDefault(p => p.Source?.Title == panelName);
+            if (ribbonPanel == null) return;
 
-            var comboBoxes = ribbonPanels.Source.Items.OfType<RibbonRowPanel>().SelectMany(p => p.Items).Where(c => c.Id.Contains("cmb"));
+            var comboBoxes = ribbonPanel.Source.Items.OfType<RibbonRowPanel>().SelectMany(p => p.Items).Where(c => c.Id.Contains("cmb"));
             foreach (var comboBox in comboBoxes)
             {
                 comboBox.Width = 80;
@@ -105,8 +105,8 @@ namespace DRAVEVIO.Tools.Busway
 
             // Fallback to the private field
             var fieldInfo = revitPanel.GetType().GetField("m_RibbonPanel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            var radWin = fieldInfo?.GetValue(revitPanel) as Autodesk.Windows.RibbonPanel;
-            return radWin;
+            var adWinPanel = fieldInfo?.GetValue(revitPanel) as Autodesk.Windows.RibbonPanel;
+            return adWinPanel;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace DRAVEVIO.Tools.Busway.Tests
             UIControlledApplication app = new UIControlledApplication();
             app.CreateRibbonTab("BIMagic Designer");
             RibbonPanel panel = app.CreateRibbonPanel("BIMagic Designer", "New run settings");
-            foreach (string field in new[] { "RI_Set_Ok", "RI_Set_Cancel", "RI_cmb_Rating", "RI_cmb_1", "RI_cmb_2", "RI_cmb_3", "RI_cmb_4", "RI_MoreSetting" })
+            foreach (string field in new[] { "RI_Set_Ok", "RI_Set_Cancel", "RI_cmb_Rating", "RI_cmb_Material", "RI_cmb_2", "RI_cmb_3", "RI_cmb_4", "RI_MoreSetting" })
             {
                 typeof(UIRibbon).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, panel.AddItem(new ComboBoxData(field)));
             }
