@@ -41,7 +41,7 @@ namespace DRAVEVIO.Tools.Busway
             var tolerance = doc.Application.ShortCurveTolerance;
             XYZ startRoutePoint = mainRoute.LastConnector.Origin;
             XYZ endRoutePoint = endRoute.LastConnector.Origin;
-            XYZ startRoutePointNew = endRoutePoint - startRoutePoint;
+            XYZ startToEnd = endRoutePoint - startRoutePoint;
 
             Transform mainTransform = mainRoute.LastConnector.CoordinateSystem;
             Transform endTransform = endRoute.LastConnector.CoordinateSystem;
@@ -54,8 +54,8 @@ namespace DRAVEVIO.Tools.Busway
                 if (mainTransform.BasisY.CrossProduct(endTransform.BasisY).IsZeroLength())
                 {
                     //same plane
-                    double distanceY = startRoutePointNew.DotProduct(mainTransform.BasisY);
-                    double distanceX = startRoutePointNew.DotProduct(mainTransform.BasisX);
+                    double distanceY = startToEnd.DotProduct(mainTransform.BasisY);
+                    double distanceX = startToEnd.DotProduct(mainTransform.BasisX);
                     var XYZPoint1 = startRoutePoint + (distanceY / 2) * mainTransform.BasisY;
                     var XYZPoint2 = XYZPoint1 + distanceX * mainTransform.BasisX;
                     if (Math.Abs(distanceY / 2) > tolerance)
@@ -77,8 +77,8 @@ namespace DRAVEVIO.Tools.Busway
                 else
                 {
                     // not same plane
-                    double distanceY = startRoutePointNew.DotProduct(mainTransform.BasisY);
-                    double distanceX = startRoutePointNew.DotProduct(mainTransform.BasisX);
+                    double distanceY = startToEnd.DotProduct(mainTransform.BasisY);
+                    double distanceX = startToEnd.DotProduct(mainTransform.BasisX);
                     var XYZPoint1 = startRoutePoint + (distanceY) * mainTransform.BasisY;
 
                     if (Math.Abs(distanceY) > tolerance)
@@ -100,8 +100,8 @@ namespace DRAVEVIO.Tools.Busway
                     //check if in same plane
                     if ((mainTransform.BasisZ.CrossProduct(endTransform.BasisY)).IsZeroLength())
                     {
-                        double distanceY = startRoutePointNew.DotProduct(mainTransform.BasisX);
-                        double distanceZ = startRoutePointNew.DotProduct(mainTransform.BasisZ);
+                        double distanceY = startToEnd.DotProduct(mainTransform.BasisX);
+                        double distanceZ = startToEnd.DotProduct(mainTransform.BasisZ);
                         var XYZPoint1 = startRoutePoint + (distanceY) * mainTransform.BasisX;
 
                         if (Math.Abs(distanceY) > tolerance)
@@ -116,11 +116,11 @@ namespace DRAVEVIO.Tools.Busway
                     }
                     else
                     {
-                        if (startRoutePointNew.DotProduct(mainTransform.BasisZ) < 0)
+                        if (startToEnd.DotProduct(mainTransform.BasisZ) < 0)
                         {
                             //if point is below
-                            double distanceY = startRoutePointNew.DotProduct(mainTransform.BasisX);
-                            double distanceZ = startRoutePointNew.DotProduct(mainTransform.BasisZ);
+                            double distanceY = startToEnd.DotProduct(mainTransform.BasisX);
+                            double distanceZ = startToEnd.DotProduct(mainTransform.BasisZ);
                             var XYZPoint1 = startRoutePoint + (distanceY / 2) * mainTransform.BasisX;
                             var XYZPoint2 = XYZPoint1 + distanceZ * mainTransform.BasisZ;
 
@@ -142,8 +142,8 @@ namespace DRAVEVIO.Tools.Busway
                         else
                         {
                             //if above
-                            double distanceY = startRoutePointNew.DotProduct(mainTransform.BasisZ);
-                            double distanceZ = startRoutePointNew.DotProduct(mainTransform.BasisX);
+                            double distanceY = startToEnd.DotProduct(mainTransform.BasisZ);
+                            double distanceZ = startToEnd.DotProduct(mainTransform.BasisX);
                             var XYZPoint1 = startRoutePoint + (distanceY) * mainTransform.BasisZ;
 
                             if (Math.Abs(distanceY) > tolerance)
@@ -164,10 +164,10 @@ namespace DRAVEVIO.Tools.Busway
                 {
                     if (mainTransform.BasisZ.CrossProduct(endTransform.BasisY).IsZeroLength())
                     {
-                        if (startRoutePointNew.DotProduct(mainTransform.BasisZ) < 0)
+                        if (startToEnd.DotProduct(mainTransform.BasisZ) < 0)
                         {
-                            double distanceY = startRoutePointNew.DotProduct(mainTransform.BasisX);
-                            double distanceZ = startRoutePointNew.DotProduct(mainTransform.BasisZ);
+                            double distanceY = startToEnd.DotProduct(mainTransform.BasisX);
+                            double distanceZ = startToEnd.DotProduct(mainTransform.BasisZ);
                             var XYZPoint1 = startRoutePoint + (distanceY / 2) * mainTransform.BasisX;
                             var XYZPoint2 = XYZPoint1 + distanceZ * mainTransform.BasisZ;
 
@@ -189,8 +189,8 @@ namespace DRAVEVIO.Tools.Busway
                         else
                         {
                             //if above
-                            double distanceY = startRoutePointNew.DotProduct(mainTransform.BasisZ);
-                            double distanceZ = startRoutePointNew.DotProduct(mainTransform.BasisX);
+                            double distanceY = startToEnd.DotProduct(mainTransform.BasisZ);
+                            double distanceZ = startToEnd.DotProduct(mainTransform.BasisX);
                             var XYZPoint1 = startRoutePoint + (distanceY) * mainTransform.BasisZ;
 
                             if (Math.Abs(distanceY) > tolerance)
@@ -207,8 +207,8 @@ namespace DRAVEVIO.Tools.Busway
                     else
                     {
 
-                        double distanceY = startRoutePointNew.DotProduct(mainTransform.BasisX);
-                        double distanceZ = startRoutePointNew.DotProduct(mainTransform.BasisZ);
+                        double distanceY = startToEnd.DotProduct(mainTransform.BasisX);
+                        double distanceZ = startToEnd.DotProduct(mainTransform.BasisZ);
                         var XYZPoint1 = startRoutePoint + (distanceY) * mainTransform.BasisX;
 
                         if (Math.Abs(distanceY) > tolerance)
@@ -231,8 +231,8 @@ namespace DRAVEVIO.Tools.Busway
                     //check if in same plane
                     if ((endTransform.BasisZ.CrossProduct(mainTransform.BasisY)).IsZeroLength())
                     {
-                        double distanceY = startRoutePointNew.DotProduct(endTransform.BasisX);
-                        double distanceZ = startRoutePointNew.DotProduct(endTransform.BasisZ);
+                        double distanceY = startToEnd.DotProduct(endTransform.BasisX);
+                        double distanceZ = startToEnd.DotProduct(endTransform.BasisZ);
                         var XYZPoint1 = endRoutePoint - (distanceY) * endTransform.BasisX;
 
                         if (Math.Abs(distanceY) > tolerance)
@@ -247,11 +247,11 @@ namespace DRAVEVIO.Tools.Busway
                     }
                     else
                     {
-                        if (startRoutePointNew.DotProduct(endTransform.BasisZ) > 0)
+                        if (startToEnd.DotProduct(endTransform.BasisZ) > 0)
                         {
                             //if point is above from endpoint
-                            double distanceY = startRoutePointNew.DotProduct(endTransform.BasisX);
-                            double distanceZ = startRoutePointNew.DotProduct(endTransform.BasisZ);
+                            double distanceY = startToEnd.DotProduct(endTransform.BasisX);
+                            double distanceZ = startToEnd.DotProduct(endTransform.BasisZ);
                             var XYZPoint1 = endRoutePoint - (distanceY / 2) * endTransform.BasisX;
                             var XYZPoint2 = XYZPoint1 - distanceZ * endTransform.BasisZ;
 
@@ -273,8 +273,8 @@ namespace DRAVEVIO.Tools.Busway
                         else
                         {
                             //if point is below from endpoint
-                            double distanceY = startRoutePointNew.DotProduct(endTransform.BasisZ);
-                            double distanceZ = startRoutePointNew.DotProduct(endTransform.BasisX);
+                            double distanceY = startToEnd.DotProduct(endTransform.BasisZ);
+                            double distanceZ = startToEnd.DotProduct(endTransform.BasisX);
                             var XYZPoint1 = endRoutePoint - (distanceY) * endTransform.BasisZ;
 
                             if (Math.Abs(distanceY) > tolerance)
@@ -296,11 +296,11 @@ namespace DRAVEVIO.Tools.Busway
                     if ((endTransform.BasisZ.CrossProduct(mainTransform.BasisY)).IsZeroLength())
                     {
 
-                        if (startRoutePointNew.DotProduct(endTransform.BasisZ) > 0)
+                        if (startToEnd.DotProduct(endTransform.BasisZ) > 0)
                         {
                             //if point is above from endpoint
-                            double distanceY = startRoutePointNew.DotProduct(endTransform.BasisX);
-                            double distanceZ = startRoutePointNew.DotProduct(endTransform.BasisZ);
+                            double distanceY = startToEnd.DotProduct(endTransform.BasisX);
+                            double distanceZ = startToEnd.DotProduct(endTransform.BasisZ);
                             var XYZPoint1 = endRoutePoint - (distanceY / 2) * endTransform.BasisX;
                             var XYZPoint2 = XYZPoint1 - distanceZ * endTransform.BasisZ;
 
@@ -322,8 +322,8 @@ namespace DRAVEVIO.Tools.Busway
                         else
                         {
                             //if point is below from endpoint
-                            double distanceY = startRoutePointNew.DotProduct(endTransform.BasisZ);
-                            double distanceZ = startRoutePointNew.DotProduct(endTransform.BasisX);
+                            double distanceY = startToEnd.DotProduct(endTransform.BasisZ);
+                            double distanceZ = startToEnd.DotProduct(endTransform.BasisX);
                             var XYZPoint1 = endRoutePoint - (distanceY) * endTransform.BasisZ;
 
                             if (Math.Abs(distanceY) > tolerance)
@@ -340,8 +340,8 @@ namespace DRAVEVIO.Tools.Busway
                     }
                     else
                     {
-                        double distanceY = startRoutePointNew.DotProduct(endTransform.BasisX);
-                        double distanceZ = startRoutePointNew.DotProduct(endTransform.BasisZ);
+                        double distanceY = startToEnd.DotProduct(endTransform.BasisX);
+                        double distanceZ = startToEnd.DotProduct(endTransform.BasisZ);
                         var XYZPoint1 = endRoutePoint - (distanceY) * endTransform.BasisX;
 
                         if (Math.Abs(distanceY) > tolerance)
@@ -361,10 +361,10 @@ namespace DRAVEVIO.Tools.Busway
                 if ((mainRoute.CT_isWHReversed && endRoute.CT_isWHReversed) || (!mainRoute.CT_isWHReversed && !endRoute.CT_isWHReversed))
                 {
                     //if two vertical routing are in same plane, but different direction 
-                    if ((mainTransform.BasisZ).IsAlmostEqualTo(-(endTransform.BasisZ)) && (startRoutePointNew.DotProduct(mainTransform.BasisZ) < 0))
+                    if ((mainTransform.BasisZ).IsAlmostEqualTo(-(endTransform.BasisZ)) && (startToEnd.DotProduct(mainTransform.BasisZ) < 0))
                     {
-                        double distanceY = startRoutePointNew.DotProduct(mainTransform.BasisX);
-                        double distanceZ = startRoutePointNew.DotProduct(mainTransform.BasisZ);
+                        double distanceY = startToEnd.DotProduct(mainTransform.BasisX);
+                        double distanceZ = startToEnd.DotProduct(mainTransform.BasisZ);
                         var XYZPoint1 = startRoutePoint + (distanceY / 2) * mainTransform.BasisX;
                         var XYZPoint2 = XYZPoint1 + distanceZ * mainTransform.BasisZ;
 
@@ -383,11 +383,11 @@ namespace DRAVEVIO.Tools.Busway
                             mainRoute.CreateCableTray(endRoutePoint); //main point is same
                         }
                     }
-                    else if ((mainTransform.BasisZ).IsAlmostEqualTo((endTransform.BasisZ)) && (startRoutePointNew.DotProduct(mainTransform.BasisZ) > 0))
+                    else if ((mainTransform.BasisZ).IsAlmostEqualTo((endTransform.BasisZ)) && (startToEnd.DotProduct(mainTransform.BasisZ) > 0))
                     {
                         //vertical and in same direction
-                        double distanceY = startRoutePointNew.DotProduct(mainTransform.BasisZ);
-                        double distanceZ = startRoutePointNew.DotProduct(mainTransform.BasisX);
+                        double distanceY = startToEnd.DotProduct(mainTransform.BasisZ);
+                        double distanceZ = startToEnd.DotProduct(mainTransform.BasisX);
                         var XYZPoint1 = startRoutePoint + (distanceY) * mainTransform.BasisZ;
 
                         if (Math.Abs(distanceY) > tolerance)
@@ -402,8 +402,8 @@ namespace DRAVEVIO.Tools.Busway
                     }
                     else
                     {
-                        double distanceY = startRoutePointNew.DotProduct(mainTransform.BasisX);
-                        double distanceZ = startRoutePointNew.DotProduct(mainTransform.BasisZ);
+                        double distanceY = startToEnd.DotProduct(mainTransform.BasisX);
+                        double distanceZ = startToEnd.DotProduct(mainTransform.BasisZ);
                         var XYZPoint1 = startRoutePoint + (distanceY) * mainTransform.BasisX;
 
                         if (Math.Abs(distanceY) > tolerance)
@@ -540,7 +540,7 @@ namespace DRAVEVIO.Tools.Busway
 
             Element endElement = null;
             Sketch_Route route = new Sketch_Route(doc);
-            List<ModelCurve> line = null;
+            List<ModelCurve> guidelines = null;
             List<ElementId> elementIds = new List<ElementId>();
 
             while (true)
@@ -574,12 +574,12 @@ namespace DRAVEVIO.Tools.Busway
                 }
                 catch (Autodesk.Revit.Exceptions.OperationCanceledException)
                 {
-                    if (line != null)
-                        HelperMethods.DeleteElementsMethod(doc, line.Select(l => l.Id).ToList());
+                    if (guidelines != null)
+                        HelperMethods.DeleteElementsMethod(doc, guidelines.Select(l => l.Id).ToList());
                     return;
                 }
-                if (line != null)
-                    HelperMethods.DeleteElementsMethod(doc, line.Select(l => l.Id).ToList());
+                if (guidelines != null)
+                    HelperMethods.DeleteElementsMethod(doc, guidelines.Select(l => l.Id).ToList());
                 var pickedPoint = refSelection.GlobalPoint;
 
                 if (mode == "Start")
@@ -609,8 +609,8 @@ namespace DRAVEVIO.Tools.Busway
                     return;
                 }
                 //Create guideline
-                line = CreateGuidelines(doc, route.LastConnector);
-                elementIds = line.Select(x => x.Id).ToList();
+                guidelines = CreateGuidelines(doc, route.LastConnector);
+                elementIds = guidelines.Select(x => x.Id).ToList();
             }
         }
 
