@@ -34,27 +34,27 @@ namespace DRAVEVIO.Tools.Busway
         void btnInsert_Click(object sender, RoutedEventArgs e)
         {
             string prefix = RibbonContext.ActiveSetting.MatPrefix + "_";
-            IEnumerable<FamilySymbol> feedUnits = fittingSymbols.Where(x => x.FamilyName.Contains("LOD300") && x.Name.Contains(prefix));
+            IEnumerable<FamilySymbol> symbols = fittingSymbols.Where(x => x.FamilyName.Contains("LOD300") && x.Name.Contains(prefix));
             FamilySymbol symbol = null;
             if (rdbFlatOff.IsChecked.Value)
             {
-                symbol = feedUnits.FirstOrDefault(x => x.FamilyName.Contains("Flatwise offsets"));
+                symbol = symbols.FirstOrDefault(x => x.FamilyName.Contains("Flatwise offsets"));
             }
             else if (rdbEdgeOff.IsChecked.Value)
             {
-                symbol = feedUnits.FirstOrDefault(x => x.FamilyName.Contains("Edgewise offsets"));
+                symbol = symbols.FirstOrDefault(x => x.FamilyName.Contains("Edgewise offsets"));
             }
             else if (rdbCmbOff1.IsChecked.Value)
             {
-                symbol = feedUnits.FirstOrDefault(x => x.FamilyName.Contains("Combination offsets_"));
+                symbol = symbols.FirstOrDefault(x => x.FamilyName.Contains("Combination offsets_"));
             }
             else if (rdbCmbOff2.IsChecked.Value)
             {
-                symbol = feedUnits.FirstOrDefault(x => x.FamilyName.Contains("Combination offsets 2"));
+                symbol = symbols.FirstOrDefault(x => x.FamilyName.Contains("Combination offsets 2"));
             }
             else if (rdbFlatTee.IsChecked.Value)
             {
-                symbol = feedUnits.FirstOrDefault(x => x.FamilyName.Contains("Flatwise Tee"));
+                symbol = symbols.FirstOrDefault(x => x.FamilyName.Contains("Flatwise Tee"));
             }
             else if (rdbEdgeTee.IsChecked.Value)
             {
@@ -65,11 +65,11 @@ namespace DRAVEVIO.Tools.Busway
                 }
                 if (RibbonContext.ActiveSetting.Rating <= 2500)
                 {
-                    symbol = feedUnits.FirstOrDefault(x => x.Name.Contains("Edgewise Tee") && x.FamilyName.Contains("2500A"));
+                    symbol = symbols.FirstOrDefault(x => x.Name.Contains("Edgewise Tee") && x.FamilyName.Contains("2500A"));
                 }
                 else
                 {
-                    symbol = feedUnits.FirstOrDefault(x => x.Name.Contains("Edgewise Tee") && x.FamilyName.Contains("3200A"));
+                    symbol = symbols.FirstOrDefault(x => x.Name.Contains("Edgewise Tee") && x.FamilyName.Contains("3200A"));
                 }
             }
             if (symbol != null)
@@ -105,7 +105,7 @@ namespace DRAVEVIO.Tools.Busway
                     }
                     if (InsertedInstance != null)
                     {
-                        HelperMethods.SetFamiyInstanceParameters(InsertedInstance, true, false);
+                        HelperMethods.SetFamilyInstanceParameters(InsertedInstance, true, false);
                     }
                     isAutoCancel = false;
                 }

@@ -17,8 +17,8 @@ namespace DRAVEVIO.Tools.Busway
                 {
                     return Result.Cancelled;
                 }
-                Additionals_UI formtapoff = new Additionals_UI(doc, uiapp);
-                formtapoff.ShowDialog();
+                Additionals_UI formAdditionals = new Additionals_UI(doc, uiapp);
+                formAdditionals.ShowDialog();
                 return Result.Succeeded;
             }
             catch (System.Exception ex)

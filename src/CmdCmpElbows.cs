@@ -17,8 +17,8 @@ namespace DRAVEVIO.Tools.Busway
                 {
                     return Result.Cancelled;
                 }
-                Elbows_UI formtapoff = new Elbows_UI(doc, uiapp);
-                formtapoff.ShowDialog();
+                Elbows_UI formElbows = new Elbows_UI(doc, uiapp);
+                formElbows.ShowDialog();
                 return Result.Succeeded;
             }
             catch (System.Exception ex)

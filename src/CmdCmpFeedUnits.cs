@@ -17,8 +17,8 @@ namespace DRAVEVIO.Tools.Busway
                 {
                     return Result.Cancelled;
                 }
-                FeedUnits_UI formtapoff = new FeedUnits_UI(doc, uiapp.ActiveUIDocument);
-                formtapoff.ShowDialog();
+                FeedUnits_UI formFeedUnits = new FeedUnits_UI(doc, uiapp.ActiveUIDocument);
+                formFeedUnits.ShowDialog();
                 return Result.Succeeded;
             }
             catch (System.Exception ex)

@@ -17,8 +17,8 @@ namespace DRAVEVIO.Tools.Busway
                 {
                     return Result.Cancelled;
                 }
-                Straights_UI formtapoff = new Straights_UI(doc, uiapp);
-                formtapoff.ShowDialog();
+                Straights_UI formStraights = new Straights_UI(doc, uiapp);
+                formStraights.ShowDialog();
                 return Result.Succeeded;
             }
             catch (System.Exception ex)

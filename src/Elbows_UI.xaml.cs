@@ -31,15 +31,15 @@ namespace DRAVEVIO.Tools.Busway
         void btnInsert_Click(object sender, RoutedEventArgs e)
         {
             string prefix = RibbonContext.ActiveSetting.MatPrefix + "_";
-            IEnumerable<FamilySymbol> feedUnits = fittingSymbols.Where(x => x.FamilyName.Contains("Bend") && x.FamilyName.Contains("LOD300") && x.Name.Contains(prefix));
+            IEnumerable<FamilySymbol> symbols = fittingSymbols.Where(x => x.FamilyName.Contains("Bend") && x.FamilyName.Contains("LOD300") && x.Name.Contains(prefix));
             FamilySymbol symbol = null;
             if (rdbHorzFlatwise.IsChecked.Value || rdbHorzEdgewise.IsChecked.Value)
             {
-                symbol = feedUnits.FirstOrDefault(x => x.FamilyName.Contains("Horizontal"));
+                symbol = symbols.FirstOrDefault(x => x.FamilyName.Contains("Horizontal"));
             }
             else if (rdbVertFlatwise.IsChecked.Value || rdbVertEdgewise.IsChecked.Value)
             {
-                symbol = feedUnits.FirstOrDefault(x => x.FamilyName.Contains("Vertical"));
+                symbol = symbols.FirstOrDefault(x => x.FamilyName.Contains("Vertical"));
             }
             if (rdbVertFlatwise.IsChecked.Value || rdbHorzFlatwise.IsChecked.Value)
             {
@@ -81,7 +81,7 @@ namespace DRAVEVIO.Tools.Busway
                         using (Transaction trans = new Transaction(doc, "modify symbol"))
                         {
                             trans.Start();
-                            HelperMethods.SetFamiyInstanceParameters(InsertedInstance, false, isFlatwise);
+                            HelperMethods.SetFamilyInstanceParameters(InsertedInstance, false, isFlatwise);
                             doc.Regenerate();
                             HelperMethods.ChangeElbowParameters(InsertedInstance, false);
                             trans.Commit();

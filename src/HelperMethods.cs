@@ -89,7 +89,7 @@ namespace DRAVEVIO.Tools.Busway
                 if (!symbol.IsActive) symbol.Activate();
                 fi = doc.Create.NewFamilyInstance(reference, point, XYZ.Zero, symbol);
 
-                SetFamiyInstanceParameters(fi, false, false);
+                SetFamilyInstanceParameters(fi, false, false);
 
                 trans.Commit();
             }
@@ -97,7 +97,7 @@ namespace DRAVEVIO.Tools.Busway
             return fi;
         }
 
-        public static void SetFamiyInstanceParameters(FamilyInstance fi, bool isNewTransaction = false, bool isInterchanged = false)
+        public static void SetFamilyInstanceParameters(FamilyInstance fi, bool isNewTransaction = false, bool isInterchanged = false)
         {
             bool isStart = false;
             Transaction transaction = null;

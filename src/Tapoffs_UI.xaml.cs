@@ -84,7 +84,7 @@ namespace DRAVEVIO.Tools.Busway
 
                     if (InsertedInstance != null)
                     {
-                        HelperMethods.SetFamiyInstanceParameters(InsertedInstance, true, false);
+                        HelperMethods.SetFamilyInstanceParameters(InsertedInstance, true, false);
                     }
                     isAutoCancel = false;
                 }
@@ -100,9 +100,9 @@ namespace DRAVEVIO.Tools.Busway
         {
             Document doc = e.GetDocument();
 
-            ICollection<ElementId> outpuList = e.GetAddedElementIds();
+            ICollection<ElementId> addedIds = e.GetAddedElementIds();
 
-            foreach (ElementId eleId in outpuList)
+            foreach (ElementId eleId in addedIds)
             {
                 Element elem = doc.GetElement(eleId);
                 if (elem is FamilyInstance)

@@ -135,10 +135,10 @@ namespace DRAVEVIO.Tools.Busway.Split
             XYZ dir = (P1 - P0).Normalize();
             double height = currentSetting.Height;
             double width = currentSetting.Width;
-            double angered = 0;
+            double angle = 0;
             if (dir.CrossProduct(XYZ.BasisZ).IsZeroLength())
             {
-                angered = normalDir.AngleTo(XYZ.BasisX);
+                angle = normalDir.AngleTo(XYZ.BasisX);
             }
             else
             {
@@ -154,10 +154,10 @@ namespace DRAVEVIO.Tools.Busway.Split
 
             tray.get_Parameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM)?.Set(height);
             tray.get_Parameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM)?.Set(width);
-            if (angered != 0)
+            if (angle != 0)
             {
                 Line axis = Line.CreateBound(P0, P1);
-                ElementTransformUtils.RotateElement(doc, tray.Id, axis, angered);
+                ElementTransformUtils.RotateElement(doc, tray.Id, axis, angle);
             }
             doc.Regenerate();
             return tray;

@@ -7,17 +7,17 @@ namespace DRAVEVIO.Tools.Busway.Tests
     public class HelperMethodsTests
     {
         [Fact]
-        public void SetFamiyInstanceParameters_TakesTheSettingInItsOwnTransaction()
+        public void SetFamilyInstanceParameters_TakesTheSettingInItsOwnTransaction()
         {
             Document doc = Open("2500 A").Document;
             FamilyInstance straight = Place(doc, "Cu_Straight Unit W Outlet", XYZ.Zero);
 
-            HelperMethods.SetFamiyInstanceParameters(straight, true, false);
+            HelperMethods.SetFamilyInstanceParameters(straight, true, false);
             Assert.Equal("2500", doc.GetElement(straight.LookupParameter("Rated Current").AsElementId()).Name);
             Assert.Equal(274 * SettingsModel.mmtoft, straight.LookupParameter("Height").AsDouble(), 9);
             Assert.Equal(135 * SettingsModel.mmtoft, straight.LookupParameter("Width").AsDouble(), 9);
 
-            HelperMethods.SetFamiyInstanceParameters(straight, true, true);
+            HelperMethods.SetFamilyInstanceParameters(straight, true, true);
             Assert.Equal(135 * SettingsModel.mmtoft, straight.LookupParameter("Height").AsDouble(), 9);
             Assert.Equal(274 * SettingsModel.mmtoft, straight.LookupParameter("Width").AsDouble(), 9);
         }
