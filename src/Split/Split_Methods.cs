@@ -17,7 +17,6 @@ namespace DRAVEVIO.Tools.Busway.Split
         Document doc;
         double straights_Max_L;
         double straights_Min_L;
-        double mmtoft;
         SettingsModel currentSetting;
         FamilySymbol straightSymbol;
         List<FamilySymbol> fittingSymbols;
@@ -25,7 +24,6 @@ namespace DRAVEVIO.Tools.Busway.Split
 
         public Split_Methods(Document doc, List<ElementId> elementIds)
         {
-            mmtoft = SettingsModel.mmtoft;
             ElementIds = elementIds;
             this.doc = doc;
             currentSetting = RibbonContext.CurrentSetting;

@@ -14,7 +14,6 @@ namespace DRAVEVIO.Tools.Busway.Split
         private Document doc;
         private double straights_Max_L;
         private double straights_Min_L;
-        private double mmtoft;
         private SettingsModel currentSetting;
 
         private FamilySymbol straightSymbol;
@@ -24,7 +23,6 @@ namespace DRAVEVIO.Tools.Busway.Split
         private CableTrayType trayType;
         public Unsplit_Methods(Document doc, List<ElementId> elementIds)
         {
-            mmtoft = SettingsModel.mmtoft;
             ElementIds = elementIds;
             this.doc = doc;
             currentSetting = RibbonContext.CurrentSetting;
